@@ -10,7 +10,7 @@ public static class LookupsController
     public static async Task UpdateLookups(string systemId, Lookups[] lookups)
     {
         // The system id is placed in the path as given, so it must already be URL-safe.
-        var request = new RestRequest($"/account/lookups/{systemId}", Method.Put)
+        var request = new RestRequest($"/account/lookups/{systemId}", Method.PUT)
         {
             RequestFormat = DataFormat.Json,
         };

@@ -10,7 +10,7 @@ public static class PayrollSystemController
     public static async Task UpdatePayrollSystemName(string systemId, string name)
     {
         // Replaces the stored name for this payroll system; the request is a PUT.
-        var request = new RestRequest($"/account/payroll-system/{systemId}/name", Method.Put);
+        var request = new RestRequest($"/account/payroll-system/{systemId}/name", Method.PUT);
 
         request.AddJsonBody(new UpdatePayrollSystemNameRequest()
         {

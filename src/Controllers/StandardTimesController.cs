@@ -10,7 +10,7 @@ public static class StandardTimesController
     public static async Task UpdateStandardTimes(string systemId, string[] lines)
     {
         // Sends every line in one PUT, so the service receives the full set.
-        var request = new RestRequest($"/account/standard-times/{systemId}", Method.Put);
+        var request = new RestRequest($"/account/standard-times/{systemId}", Method.PUT);
 
         request.AddJsonBody(new UpdateStandardTimesRequest()
         {

@@ -2,6 +2,13 @@ using System.Collections.Generic;
 
 namespace RemoteClockingIntegration.Classes.Rest
 {
+    public enum ClockMode
+    {
+        Piecework,
+        Weighing,
+        JobCosting,
+    }
+
     public class Clock
     {
         public Clock() {}
@@ -257,6 +264,22 @@ namespace RemoteClockingIntegration.Classes.Rest
         public List<string> errors { get; set; }
     }
     
+    public class Employee
+    {
+        public Employee() { }
+
+        public string systemId { get; set; }
+        public string number { get; set; }
+        public string firstName { get; set; }
+        public string lastName { get; set; }
+        public bool isActive { get; set; }
+        public string timeId { get; set; }
+        public string companyId { get; set; }
+        public string jobDescriptionId { get; set; }
+        public string employeeGroupId { get; set; }
+        public string timeGroupId { get; set; }
+    }
+
     // Result container for the employee list endpoint
     internal class EmployeeGetResult
     {
