@@ -11,7 +11,7 @@ import argparse
 import json
 from datetime import datetime, timezone
 from http.server import BaseHTTPRequestHandler, HTTPServer
-from urllib.parse import parse_qs, unquote, urlsplit
+from urllib.parse import parse_qs, urlsplit
 
 args = None
 
@@ -52,9 +52,7 @@ class Handler(BaseHTTPRequestHandler):
     def handle_request(self, method):
         url = urlsplit(self.path)
         parts = url.path.strip("/").split("/")
-        # ClockController escapes its values before RestSharp encodes them again, so a value is
-        # decoded once more after the query's own decoding.
-        query = {k: unquote(v[0]) for k, v in parse_qs(url.query).items()}
+        query = {k: v[0] for k, v in parse_qs(url.query).items()}
         if not (method == "POST" and url.path == "/session") \
                 and self.headers.get("authorization") != args.token:
             return self.error(401, "UNAUTHORIZED", "Missing or invalid session token")

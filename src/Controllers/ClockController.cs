@@ -76,10 +76,10 @@ namespace RemoteClockingIntegration.Classes.Controllers
                 RequestFormat = RestSharp.DataFormat.Json
             };
 
-            // The value is escaped here before being added, so the colons in the timestamp travel
+            // RestSharp encodes the values itself, so the colons in the timestamp travel
             // percent-encoded.
-            request.AddParameter("since", Uri.EscapeDataString(sinceStr));
-            request.AddParameter("systemId", Uri.EscapeDataString(systemId));
+            request.AddParameter("since", sinceStr);
+            request.AddParameter("systemId", systemId);
 
             var response = await ApiService.Execute<DownloadClockResult>(request);
 
