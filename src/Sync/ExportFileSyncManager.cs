@@ -163,8 +163,8 @@ namespace RemoteClockingIntegration.Classes.Sync
                     var line = file.ReadLine();
                     string[] fields = line.Split(',');
 
-                    // Only three fields are checked, but the Entry cases read fields[3]. A
-                    // three-field Entry line therefore throws IndexOutOfRangeException.
+                    // Only three fields are checked; an Entry line without a fourth field gets an
+                    // empty description.
                     if (fields.Length >= 3)
                     {
                         var type = fields[0];
@@ -181,13 +181,13 @@ namespace RemoteClockingIntegration.Classes.Sync
                                 lookup3_desc = fields[2];
                                 break;
                             case "Lookup1Entry":
-                                lookup1.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields[3] });
+                                lookup1.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields.Length > 3 ? fields[3] : "" });
                                 break;
                             case "Lookup2Entry":
-                                lookup2.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields[3] });
+                                lookup2.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields.Length > 3 ? fields[3] : "" });
                                 break;
                             case "Lookup3Entry":
-                                lookup3.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields[3] });
+                                lookup3.Add(new Lookup { systemId = fields[1], _id = fields[2], description = fields.Length > 3 ? fields[3] : "" });
                                 break;
                         }
                     }

@@ -62,6 +62,7 @@ namespace RemoteClockingIntegration.Tests
                 "Lookup1Entry,SYS1,A1,Block A",
                 "Lookup3Entry,SYS1,C1,Apples",
                 "Lookup1Entry,SYS1,A2,Block B",
+                "Lookup2Entry,SYS1,B1",
                 "Lookup2Entry" });
             string times = string.Join(",", Enumerable.Range(1, 47));
             File.WriteAllLines(Path.Combine(data, "RemoteClockingStandardTimes.dat"), new[] {
@@ -81,7 +82,7 @@ namespace RemoteClockingIntegration.Tests
             var lookups = ((IEnumerable)system["lookups"]).Cast<Dictionary<string, object>>().ToArray();
             Assert.Equal(new[] { "Block", "Row", "Crop" }, lookups.Select(l => l["description"]));
             Assert.Equal(new[] { "A1,Block A", "A2,Block B" }, Harness.Rows(lookups[0]["entries"], "_id", "description"));
-            Assert.Empty(Harness.Rows(lookups[1]["entries"], "_id"));
+            Assert.Equal(new[] { "B1," }, Harness.Rows(lookups[1]["entries"], "_id", "description"));
             Assert.Equal(new[] { "C1,Apples" }, Harness.Rows(lookups[2]["entries"], "_id", "description"));
             Assert.Equal(new[] { times, times.Replace("47", "99") }, ((IEnumerable)system["standardTimes"]).Cast<string>());
         }
