@@ -2,6 +2,7 @@ namespace RemoteClockingIntegration.Classes
 {
     using Rest;
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Windows.Forms;
 
@@ -72,13 +73,13 @@ namespace RemoteClockingIntegration.Classes
             if (clock.lookup2 != null && clock.lookup2 != "0")
                 lookup2 = clock.lookup2;
             // A missing, zero or negative quantity is written as 1. "#0.0000" always gives four
-            // decimals, so 2.5 becomes "2.5000".
+            // decimals with a dot, so 2.5 becomes "2.5000".
             if (clock.quantity != null && clock.quantity > 0)
                 quantity = (double)clock.quantity;
 
             // Fields are written in a fixed order. The tenth field is '\r', so each line ends with
             // a comma followed by a carriage return.
-            return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}", index, 0, lookup1, lookup2, ToAlraVelMode(clock.mode), ToAlraVelTimeId(clock.timeId), quantity.ToString("#0.0000"), ToAlraVelDate(clock.timestamp), ToAlraVelTime(clock.timestamp), '\r');
+            return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}", index, 0, lookup1, lookup2, ToAlraVelMode(clock.mode), ToAlraVelTimeId(clock.timeId), quantity.ToString("#0.0000", CultureInfo.InvariantCulture), ToAlraVelDate(clock.timestamp), ToAlraVelTime(clock.timestamp), '\r');
         }
 
         public static string CreateJobSummaryEndAlraVelLine(JobSummaryEntry job, int index)
@@ -94,7 +95,7 @@ namespace RemoteClockingIntegration.Classes
             if (job.totalUnits > 0)
                 quantity = (double)job.totalUnits;
 
-            return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}", index, 0, lookup1, lookup2, ToAlraVelMode(job.mode), ToAlraVelTimeId(job.timeId), quantity.ToString("#0.0000"), ToAlraVelDate(job.endTimestamp), ToAlraVelTime(job.endTimestamp), '\r');
+            return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}", index, 0, lookup1, lookup2, ToAlraVelMode(job.mode), ToAlraVelTimeId(job.timeId), quantity.ToString("#0.0000", CultureInfo.InvariantCulture), ToAlraVelDate(job.endTimestamp), ToAlraVelTime(job.endTimestamp), '\r');
         }
 
         public static string CreateJobSummaryStartAlraVelLine(JobSummaryEntry job, int index)
@@ -126,12 +127,12 @@ namespace RemoteClockingIntegration.Classes
         
         /// <summary>
         /// Reverses the ID two characters at a time, then prefixes "00". For example, "A1B2C3"
-        /// becomes "00C3B2A1". With an odd length, the first character is not copied: "12345"
-        /// becomes "004523".
+        /// becomes "00C3B2A1". An odd length is first padded with a leading "0": "12345"
+        /// becomes "00452301".
         /// </summary>
         public static string ToAlraVelTimeId(string timeId)
         {
-            char[] id = timeId.ToCharArray();
+            char[] id = (timeId.Length % 2 == 0 ? timeId : "0" + timeId).ToCharArray();
             string normalized = "";
 
             for (int i = id.Length - 1; i > 0; i -= 2)
@@ -142,8 +143,8 @@ namespace RemoteClockingIntegration.Classes
 
         public static string ToAlraVelDate(double timestamp)
         {
-            // In a custom format, "/" is replaced by the current culture's date separator.
-            return UnixTimestampToDateTime(timestamp).ToString("yyyy/MM/dd");
+            // The invariant culture keeps "/" as the date separator.
+            return UnixTimestampToDateTime(timestamp).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
 
         public static string ToAlraVelTime(double timestamp)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using RemoteClockingIntegration.Classes.Rest;
@@ -253,18 +254,17 @@ namespace RemoteClockingIntegration.Classes
         public static string ToAlraVelQuantity(double quantity)
         {
             // Always four decimals, with at least one integer digit, for example 2.5 becomes
-            // "2.5000". The output follows the current culture's decimal separator.
-            return quantity.ToString("#0.0000");
+            // "2.5000". The decimal separator is always a dot.
+            return quantity.ToString("#0.0000", CultureInfo.InvariantCulture);
         }
 
         public static string ToAlraVelTimeId(string timeId)
         {
             // Time ids are written with their character pairs in reverse order
-            char[] chars = timeId.ToCharArray();
+            char[] chars = (timeId.Length % 2 == 0 ? timeId : "0" + timeId).ToCharArray();
             string reversedTimeId = "";
-            // Pairs are taken from the end of the string. With an odd length the first character
-            // is never copied, because the loop stops at i > 0. For example "123456" becomes
-            // "00563412" and "12345" becomes "004523".
+            // Pairs are taken from the end of the string. An odd length is first padded with a
+            // leading "0". For example "123456" becomes "00563412" and "12345" becomes "00452301".
             for (int i = chars.Length - 1; i > 0; i -= 2)
             {
                 reversedTimeId += $"{chars[i - 1]}{chars[i]}";
@@ -276,7 +276,7 @@ namespace RemoteClockingIntegration.Classes
         public static string ToAlraVelDate(double timestamp)
         {
             DateTime dt = UnixTimestampToDateTime(timestamp);
-            return dt.ToString("yyyy/MM/dd");
+            return dt.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
 
         public static string ToAlraVelTime(double timestamp)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -31,7 +32,7 @@ namespace RemoteClockingIntegration.Tests
         static string Line(int index, string lookup1, string lookup2, int mode, string timeId, string quantity, long timestamp)
         {
             DateTime local = DateTimeOffset.FromUnixTimeMilliseconds(timestamp).LocalDateTime;
-            return $"{index},0,{lookup1},{lookup2},{mode},{timeId},{quantity},{local:yyyy/MM/dd},{local:HH.mm.ss},\r";
+            return FormattableString.Invariant($"{index},0,{lookup1},{lookup2},{mode},{timeId},{quantity},{local:yyyy/MM/dd},{local:HH.mm.ss},\r");
         }
 
         static void AssertInputFile(string dataDirectory, params string[] lines)
@@ -100,6 +101,7 @@ namespace RemoteClockingIntegration.Tests
                     Clock("SYS1", "123456", "Weighing", At(5), quantity: 0),
                     Clock("SYS1", "123456", "Piecework", At(-10), quantity: 2),
                     Clock("SYS2", "111111", "Piecework", At(20), quantity: 2),
+                    Clock("SYS1", "12345", "Piecework", At(20)),
                 }
             });
 
@@ -109,9 +111,10 @@ namespace RemoteClockingIntegration.Tests
             Assert.Equal(new[] { "Download Complete" }, result.Boxes);
             AssertInputFile(data,
                 Line(1, "0", "0", 2, "00214365", "3.0000", At(30)),
-                Line(2, "0", "0", 2, "00563412", "1.0000", At(5)),
-                Line(3, "A1", "0", 1, "00563412", "12.5000", At(10)),
-                Line(4, "0", "B2", 3, "00563412", "1.0000", At(10)));
+                Line(2, "0", "0", 1, "00452301", "1.0000", At(20)),
+                Line(3, "0", "0", 2, "00563412", "1.0000", At(5)),
+                Line(4, "A1", "0", 1, "00563412", "12.5000", At(10)),
+                Line(5, "0", "B2", 3, "00563412", "1.0000", At(10)));
         }
 
         [Fact]
@@ -150,7 +153,19 @@ namespace RemoteClockingIntegration.Tests
                 }
             });
 
-            var result = Harness.Run("download-jobs", data, "SYS1", "2024-05-01T00:00", "2024-05-02T00:00", "123456,654321", "Piecework,JobCosting");
+            // A culture with a decimal comma and dots between the date's parts still writes the
+            // file's own format.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            (int Code, string Error, List<string> Boxes) result;
+            try
+            {
+                result = Harness.Run("download-jobs", data, "SYS1", "2024-05-01T00:00", "2024-05-02T00:00", "123456,654321", "Piecework,JobCosting");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(0, result.Code);
             AssertInputFile(data,
