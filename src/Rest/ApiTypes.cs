@@ -136,10 +136,10 @@ namespace RemoteClockingIntegration.Classes.Rest
     public class Coordinates
     {
         /// <summary>
-        /// Coordinates are whole numbers, so any fractional part from the service is lost.
+        /// Coordinates keep any fractional part from the service.
         /// </summary>
-        public int latitude { get; set; }
-        public int longitude { get; set; }
-        public int altitude { get; set; }
+        public double latitude { get; set; }
+        public double longitude { get; set; }
+        public double altitude { get; set; }
     }
 }
