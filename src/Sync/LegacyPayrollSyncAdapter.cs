@@ -240,9 +240,7 @@ namespace RemoteClockingIntegration.Classes.Sync
                     string description_lookup3 = string.Format("{0}", cmd.ExecuteScalar());
                     description_lookup3 = description_lookup3.Length == 0 ? "Lookup 3" : description_lookup3;
 
-                    // This uses Program.DataDirectory rather than this adapter's own
-                    // DataDirectory, so the two must point to the same folder.
-                    connection.ChangeDatabase(Program.DataDirectory + "\\dls1pwrk.mdb");
+                    connection.ChangeDatabase(DataDirectory + "\\dls1pwrk.mdb");
                     lookupsDS = new DataSet();
                     new OdbcDataAdapter("select Code, Descr from Lookup1", connection).Fill(lookupsDS);
                     if (lookupsDS.Tables.Count >= 1)
