@@ -86,8 +86,6 @@ namespace RemoteClockingIntegration.Tests
         {
             var error = new StringWriter();
             var boxes = new List<string>();
-            TextWriter oldError = Console.Error;
-            Console.SetError(error);
             using var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
@@ -97,7 +95,10 @@ namespace RemoteClockingIntegration.Tests
                     form.Close();
                 }
             };
+            // Started before stderr is taken, so what Mono's X11 start-up prints stays out of it.
             timer.Start();
+            TextWriter oldError = Console.Error;
+            Console.SetError(error);
             try
             {
                 return (Program.Main(args), error.ToString(), boxes);
