@@ -93,7 +93,7 @@ namespace RemoteClockingIntegration.Classes
             if (job.lookup2 != null && job.lookup2 != "0")
                 lookup2 = job.lookup2;
             if (job.totalUnits > 0)
-                quantity = (double)job.totalUnits;
+                quantity = job.totalUnits;
 
             return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}", index, 0, lookup1, lookup2, ToAlraVelMode(job.mode), ToAlraVelTimeId(job.timeId), quantity.ToString("#0.0000", CultureInfo.InvariantCulture), ToAlraVelDate(job.endTimestamp), ToAlraVelTime(job.endTimestamp), '\r');
         }

@@ -223,7 +223,7 @@ namespace RemoteClockingIntegration.Classes
                 // A job with no positive unit total still records a quantity of 1 on its end line.
                 if (job.totalUnits > 0)
                 {
-                    quantity = (double)job.totalUnits;
+                    quantity = job.totalUnits;
                 }
 
                 return new AlraVelLineItem
@@ -275,15 +275,13 @@ namespace RemoteClockingIntegration.Classes
 
         public static string ToAlraVelDate(double timestamp)
         {
-            DateTime dt = UnixTimestampToDateTime(timestamp);
-            return dt.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
+            return UnixTimestampToDateTime(timestamp).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         }
 
         public static string ToAlraVelTime(double timestamp)
         {
-            DateTime dt = UnixTimestampToDateTime(timestamp);
             // Dots separate the time parts, for example 14.05.09.
-            return dt.ToString("HH.mm.ss");
+            return UnixTimestampToDateTime(timestamp).ToString("HH.mm.ss");
         }
 
 

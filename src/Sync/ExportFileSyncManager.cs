@@ -226,8 +226,7 @@ namespace RemoteClockingIntegration.Classes.Sync
                     // and is dropped, and the remaining 47 are rejoined with commas.
                     if (fields.Length == 48)
                     {
-                        var skipDescription = String.Join(",", fields.Skip(1));
-                        lines.Add(skipDescription);
+                        lines.Add(String.Join(",", fields.Skip(1)));
                     }
                 }
             }
